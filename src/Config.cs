@@ -442,7 +442,7 @@ namespace UWPAppTuner
         {
             if (port <= 0)
             {
-                log.error("Retry cannot be <= 0. '" + port.ToString() + "', using " + this.HttpPort);
+                log.error("HTTP port cannot be <= 0. '" + port.ToString() + "', using " + this.HttpPort);
                 return;
             }
             this.HttpPort = port;
