@@ -34,8 +34,8 @@ namespace UWPAppTuner
             foreach (string param in args)
             {
                 // The "--config=" entry is nulled out by Application_Startup rather than removed,
-                // so null entries are expected here.
-                if (param == null) continue;
+                // so null entries are expected here; blank config file lines are skipped too.
+                if (String.IsNullOrWhiteSpace(param)) continue;
                 // Any value not ending in "true" turns the flag off, so "minimize=yes" means
                 // false.
                 if (param.StartsWith("minimize="))
@@ -111,6 +111,7 @@ namespace UWPAppTuner
                     // The web controller already exists at this point and must be stopped even
                     // though no window was shown.
                     web.Stop();
+                    Shutdown();
                     return;
                 }
             }
@@ -159,6 +160,7 @@ namespace UWPAppTuner
                 {
                     log.fatal("Invalid parameter: " + param);
                     MessageBox.Show("Invalid parameter: " + param);
+                    Shutdown();
                     return;
                 }
                 commandLine[i] = param.Remove(0, 2);
@@ -190,6 +192,7 @@ namespace UWPAppTuner
             {
                 log.fatal("Unable to load '" + location + "' " + ex.ToString());
                 MessageBox.Show("Unable to load '" + location + "'");
+                Shutdown();
                 return;
             }
 
