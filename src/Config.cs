@@ -74,7 +74,7 @@ namespace UWPAppTuner
 
         public Boolean Save()
         {
-            return Save(UWPAppTuner.Config.DEFAULT_CONFIG_FILE);
+            return Save(DEFAULT_CONFIG_FILE);
         }
 
         public Boolean Save(String fileName)

@@ -47,7 +47,7 @@ namespace UWPAppTuner
 
             SetOBSEnabled(OBSControl.Config.Enabled);
             TestLaunchObsPath.Text = OBSControl.Config.Executable;
-            TestObsWebSocket.Text = OBSControl.Config.WebSocket.ToString();
+            TestObsWebSocket.Text = OBSControl.Config.WebSocket;
             TestObsPassword.Text = OBSControl.Config.WebSocketPassword;
 
             SetHttpEnabled(this.WebControl.Config.Enabled);
